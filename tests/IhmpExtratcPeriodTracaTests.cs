@@ -1,0 +1,118 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
+using System.Windows.Forms;
+using System.Xml;
+using Jalberex.ServerTraca;
+using Xunit;
+
+namespace Jalberex.Ihmp.LibraryTraca.Tests
+{
+    /// <summary>
+    /// Each test is a control of its own, so that it reaches the protected fields and clicks them
+    /// </summary>
+    public class IhmpExtratcPeriodTracaTests : IhmpExtratcPeriodTraca
+    {
+        private const string _Textes = "<BPStart>Du</BPStart><BPStop>Au</BPStop><BPExtract>Extraire</BPExtract>";
+        private static readonly int _Port = fOuvrirCanal();
+        private StringWriter _StrWr = new StringWriter();
+
+        #region Outils
+
+        private static int fOuvrirCanal()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            ChannelServices.RegisterChannel(new TcpChannel(port), false);
+            return port;
+        }
+
+        private void fCharger(string attributs, string textes)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<Traca PosX=\"5\" PosY=\"6\" Width=\"600\" Height=\"30\" Row=\"2\" " + attributs + ">" + textes + "</Traca>");
+            LoadXml(doc.DocumentElement, _StrWr);
+        }
+
+        /// <summary>
+        /// A folder of three day files, served under a new URI; returns the folder, and the URL in url
+        /// </summary>
+        private static string fServir(out string url, bool servir = true)
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            for (int jour = 1; jour <= 3; jour++)
+                File.WriteAllLines(Path.Combine(folder, "2026120" + jour + ".csv"), new string[] { "jour" + jour + ";a", "jour" + jour + ";b" });
+            string uri = Path.GetFileName(folder);
+            url = "tcp://localhost:" + _Port + "/" + uri;
+            if (servir)
+                RemotingServices.Marshal(new ServerTracaFolder(folder), uri);
+            return folder;
+        }
+
+        private void fAssertConnecte()
+        {
+            Assert.Equal(Color.Green, _PAEtatServer.BackColor);
+            Assert.Equal(new object[] { "01/12/2026", "02/12/2026", "03/12/2026" }, _CBStartDate.Items.Cast<object>());
+            Assert.Equal(new object[] { "01/12/2026", "02/12/2026", "03/12/2026" }, _CBStopDate.Items.Cast<object>());
+        }
+
+        private void fAssertEchec()
+        {
+            Assert.Equal(Color.Red, _PAEtatServer.BackColor);
+            Assert.Equal("Connexion failed", _MessageActions.Text);
+        }
+
+        #endregion
+
+        [Fact]
+        public void LoadXmlLaysOutTheNodeTextsAndShowsFailureWithoutUrl()
+        {
+            fCharger("URL=\"\"", _Textes);
+            SetWidthControl(600);
+            SetHeightControl(30);
+            Panel parent = new Panel();
+            parent.Controls.Add(new Label());
+            parent.Controls.Add(this);
+            SetLocationControl(new Point(5, 6));
+            SetPosZ();
+
+            Assert.Equal(new string[] { "5", "6", "600", "30", "2", "" }, new string[] { PosX, PosY, Largeur, Hauteur, IDRow, _URLServerTraca });
+            Assert.Equal(new string[] { "Du", "Au", "Extraire" }, new string[] { _LBLStart.Text, _LBLStop.Text, _PBExtract.Text });
+            Control[] ordre = { _LBLStart, _CBStartDate, _LBLStop, _CBStopDate, _PBExtract, _PAEtatServer };
+            int[] x = { 0, 61, 181, 242, 362, 482 };
+            int[] largeurs = { 59, 118, 59, 118, 118, 118 };
+            for (int i = 0; i < ordre.Length; i++)
+            {
+                Assert.Same(this, ordre[i].Parent);
+                Assert.Equal(new Rectangle(x[i], 0, largeurs[i], ordre[i] is ComboBox ? ordre[i].Height : 28), ordre[i].Bounds);
+            }
+            Assert.Equal(9f, _PBExtract.Font.SizeInPoints, 3);
+            Assert.Equal(new Point(5, 6), Location);
+            Assert.Equal(0, parent.Controls.GetChildIndex(this));
+            fAssertEchec();
+            Assert.Empty(_CBStartDate.Items);
+            Assert.Empty(_CBStopDate.Items);
+            Assert.Equal("", _StrWr.ToString());
+        }
+
+        [Fact]
+        public void MissingTextsGiveDefaultsAndAreReported()
+        {
+            fCharger("URL=\"\"", "");
+            SetWidthControl(600);
+
+            Assert.Equal(new string[] { "START : ", "STOP : ", "EXTRACT" }, new string[] { _LBLStart.Text, _LBLStop.Text, _PBExtract.Text });
+            Assert.Contains("BPStart", _StrWr.ToString());
+            Assert.Contains("BPStop", _StrWr.ToString());
+            Assert.Contains("BPExtract", _StrWr.ToString());
+        }
+    }
+}
