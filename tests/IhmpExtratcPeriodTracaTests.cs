@@ -35,25 +35,24 @@ namespace Jalberex.Ihmp.LibraryTraca.Tests
             return port;
         }
 
-        private void fCharger(string attributs, string textes)
+        private void fCharger(string url, string textes)
         {
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml("<Traca PosX=\"5\" PosY=\"6\" Width=\"600\" Height=\"30\" Row=\"2\" " + attributs + ">" + textes + "</Traca>");
+            doc.LoadXml("<Traca PosX=\"5\" PosY=\"6\" Width=\"600\" Height=\"30\" Row=\"2\" URL=\"" + url + "\">" + textes + "</Traca>");
             LoadXml(doc.DocumentElement, _StrWr);
         }
 
         /// <summary>
-        /// A folder of three day files, served under a new URI; returns the folder, and the URL in url
+        /// Loads the control with the URL of a new folder of three day files, served unless servir is false
         /// </summary>
-        private static string fServir(out string url, bool servir = true)
+        private string fConnecter(bool servir = true)
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             for (int jour = 1; jour <= 3; jour++)
                 File.WriteAllLines(Path.Combine(folder, "2026120" + jour + ".csv"), new string[] { "jour" + jour + ";a", "jour" + jour + ";b" });
-            string uri = Path.GetFileName(folder);
-            url = "tcp://localhost:" + _Port + "/" + uri;
             if (servir)
-                RemotingServices.Marshal(new ServerTracaFolder(folder), uri);
+                RemotingServices.Marshal(new ServerTracaFolder(folder), Path.GetFileName(folder));
+            fCharger("tcp://localhost:" + _Port + "/" + Path.GetFileName(folder), _Textes);
             return folder;
         }
 
@@ -75,7 +74,7 @@ namespace Jalberex.Ihmp.LibraryTraca.Tests
         [Fact]
         public void LoadXmlLaysOutTheNodeTextsAndShowsFailureWithoutUrl()
         {
-            fCharger("URL=\"\"", _Textes);
+            fCharger("", _Textes);
             SetWidthControl(600);
             SetHeightControl(30);
             Panel parent = new Panel();
@@ -106,13 +105,74 @@ namespace Jalberex.Ihmp.LibraryTraca.Tests
         [Fact]
         public void MissingTextsGiveDefaultsAndAreReported()
         {
-            fCharger("URL=\"\"", "");
+            fCharger("", "");
             SetWidthControl(600);
 
             Assert.Equal(new string[] { "START : ", "STOP : ", "EXTRACT" }, new string[] { _LBLStart.Text, _LBLStop.Text, _PBExtract.Text });
             Assert.Contains("BPStart", _StrWr.ToString());
             Assert.Contains("BPStop", _StrWr.ToString());
             Assert.Contains("BPExtract", _StrWr.ToString());
+        }
+        [Fact]
+        public void ConnectListsTheServerDays()
+        {
+            fConnecter();
+
+            fAssertConnecte();
+            Assert.Equal(0, _CBStartDate.SelectedIndex);
+            Assert.Equal(2, _CBStopDate.SelectedIndex);
+            Assert.True(_PBExtract.Enabled);
+        }
+
+        [Fact]
+        public void StartAfterStopMovesTheStop()
+        {
+            fConnecter();
+            _CBStopDate.SelectedIndex = 1;
+
+            _CBStartDate.SelectedIndex = 2;
+            Assert.Equal(2, _CBStopDate.SelectedIndex);
+            _CBStartDate.SelectedIndex = 0;
+            Assert.Equal(2, _CBStopDate.SelectedIndex);
+        }
+
+        [Fact]
+        public void ExtractWritesTheChosenDays()
+        {
+            string folder = fConnecter();
+            _CBStartDate.SelectedIndex = 1;
+
+            InvokeOnClick(_PBExtract, EventArgs.Empty);
+
+            Assert.Equal(new string[] { "jour2;a", "jour2;b", "jour3;a", "jour3;b" }, File.ReadAllLines(Path.Combine(folder, "Extract", "20261202_20261203.csv")));
+            Assert.Equal(Color.Green, _PAEtatServer.BackColor);
+            Assert.True(_PBExtract.Enabled);
+        }
+
+        [Fact]
+        public void ClickOnTheLampReconnects()
+        {
+            string folder = fConnecter(false);
+            fAssertEchec();
+            Assert.Empty(_CBStartDate.Items);
+
+            RemotingServices.Marshal(new ServerTracaFolder(folder), Path.GetFileName(folder));
+            InvokeOnClick(_PAEtatServer, EventArgs.Empty);
+
+            fAssertConnecte();
+        }
+
+        [Fact]
+        public void ExtractWithTheServerKoWritesNothing()
+        {
+            string folder = fConnecter();
+            Directory.Delete(folder, true);
+
+            InvokeOnClick(_PBExtract, EventArgs.Empty);
+
+            Assert.False(Directory.Exists(folder));
+            fAssertEchec();
+            Assert.False(_PBExtract.Enabled);
         }
     }
 }
