@@ -51,16 +51,21 @@ namespace Jalberex.Ihmp.LibraryTraca.Tests
             for (int jour = 1; jour <= 3; jour++)
                 File.WriteAllLines(Path.Combine(folder, "2026120" + jour + ".csv"), new string[] { "jour" + jour + ";a", "jour" + jour + ";b" });
             if (servir)
-                RemotingServices.Marshal(new ServerTracaFolder(folder), Path.GetFileName(folder));
+                fServir(folder);
             fCharger("tcp://localhost:" + _Port + "/" + Path.GetFileName(folder), _Textes);
             return folder;
+        }
+
+        private static void fServir(string folder)
+        {
+            RemotingServices.Marshal(new ServerTracaFolder(folder), Path.GetFileName(folder));
         }
 
         private void fAssertConnecte()
         {
             Assert.Equal(Color.Green, _PAEtatServer.BackColor);
-            Assert.Equal(new object[] { "01/12/2026", "02/12/2026", "03/12/2026" }, _CBStartDate.Items.Cast<object>());
-            Assert.Equal(new object[] { "01/12/2026", "02/12/2026", "03/12/2026" }, _CBStopDate.Items.Cast<object>());
+            foreach (ComboBox dates in new ComboBox[] { _CBStartDate, _CBStopDate })
+                Assert.Equal(new object[] { "01/12/2026", "02/12/2026", "03/12/2026" }, dates.Items.Cast<object>());
         }
 
         private void fAssertEchec()
@@ -113,6 +118,7 @@ namespace Jalberex.Ihmp.LibraryTraca.Tests
             Assert.Contains("BPStop", _StrWr.ToString());
             Assert.Contains("BPExtract", _StrWr.ToString());
         }
+
         [Fact]
         public void ConnectListsTheServerDays()
         {
@@ -156,7 +162,7 @@ namespace Jalberex.Ihmp.LibraryTraca.Tests
             fAssertEchec();
             Assert.Empty(_CBStartDate.Items);
 
-            RemotingServices.Marshal(new ServerTracaFolder(folder), Path.GetFileName(folder));
+            fServir(folder);
             InvokeOnClick(_PAEtatServer, EventArgs.Empty);
 
             fAssertConnecte();
