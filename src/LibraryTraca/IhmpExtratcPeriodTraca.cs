@@ -278,12 +278,11 @@ namespace Jalberex.Ihmp.LibraryTraca
 
         private int fInitConnexionServerTraca(string URL)
         {
-            string Url = URL;
             try
             {
-                if (Url != "")
+                if (URL != "")
                 {
-                    _RefServerTraca = (IServerTraca)Activator.GetObject(typeof(IServerTraca), Url);
+                    _RefServerTraca = (IServerTraca)Activator.GetObject(typeof(IServerTraca), URL);
 
                     if (_RefServerTraca.EtatServer() != 0)
                         return 1;
