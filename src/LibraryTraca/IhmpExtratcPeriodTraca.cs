@@ -310,11 +310,7 @@ namespace Jalberex.Ihmp.LibraryTraca
 
         private System.Drawing.Font CalculFont(int HauteurControl)
         {
-            Font font;
-            float maValeur;
-            maValeur = ((0.3f) * (HauteurControl));
-            font = new System.Drawing.Font("Microsoft Sans Serif", maValeur, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
-            return font;
+            return new Font("Microsoft Sans Serif", 0.3f * HauteurControl, FontStyle.Bold, GraphicsUnit.Point, 0);
         }
 
         public string GetLargeurControl()
