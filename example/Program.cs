@@ -19,13 +19,12 @@ namespace Jalberex.Ihmp.Example
             doc.Load(args[0]);
             IhmpExtratcPeriodTraca control = new IhmpExtratcPeriodTraca();
             StringWriter strWr = new StringWriter();
-            ((Milavik.Ihmp.Data.IIhmpXml)control).LoadXml(doc.DocumentElement, strWr);
+            control.LoadXml(doc.DocumentElement, strWr);
             Console.Write(strWr.ToString());
 
-            InterfacesControles.IPropertyControl proprietes = control;
-            control.SetWidthControl(int.Parse(proprietes.Largeur));
-            control.SetHeightControl(int.Parse(proprietes.Hauteur));
-            control.SetLocationControl(new Point(int.Parse(proprietes.PosX), int.Parse(proprietes.PosY)));
+            control.SetWidthControl(int.Parse(control.Largeur));
+            control.SetHeightControl(int.Parse(control.Hauteur));
+            control.SetLocationControl(new Point(int.Parse(control.PosX), int.Parse(control.PosY)));
 
             Form form = new Form();
             form.ClientSize = new Size(control.Right + control.Left, control.Bottom + control.Top);
