@@ -234,7 +234,7 @@ namespace Jalberex.Ihmp.LibraryTraca
             else
                 _LBLStop.Text = "STOP : ";
             _LBLStop.TextAlign = ContentAlignment.MiddleCenter;            
-            Decal = Decal + _LBLStart.Width + Marge;
+            Decal = Decal + _LBLStop.Width + Marge;
 
             _CBStopDate.Location = new Point(Decal, 0);
             Decal = Decal + _CBStopDate.Width + Marge;
